@@ -96,8 +96,8 @@ namespace CLog.Tests
         CLog.Instance.Log(err);
       }
       string text = string.Join("\n", ReadLines("log", "err", "log", 6));
-      Assert.Contains("：module异常：boom\n" + "Void LogExceptionWritesTheRecord()\n" + "  at CLog.Tests", text);
-      Assert.Contains("：err异常：boom\n" + "Void LogExceptionWritesTheRecord()\n" + "  at CLog.Tests", text);
+      Assert.Contains("：module异常：boom\nVoid LogExceptionWritesTheRecord()\n  at CLog.Tests", text);
+      Assert.Contains("：err异常：boom\nVoid LogExceptionWritesTheRecord()\n  at CLog.Tests", text);
     }
 
     [Fact]
