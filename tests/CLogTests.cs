@@ -21,11 +21,11 @@ namespace CLog.Tests
       Environment.CurrentDirectory = dir;
     }
 
-    // Polls <folder>/<flag>/<flag>-yyyyMMdd-<kind>.txt until it holds count lines, 10 seconds at
-    // most, since the library writes it in a background task.
-    private static string[] ReadLines(string folder, string flag, string kind, int count)
+    // Polls log/<flag>/<flag>-yyyyMMdd-log.txt, or logdata/... -data.txt, until it holds count
+    // lines, 10 seconds at most, since the library writes it in a background task.
+    private static string[] ReadLines(string kind, string flag, int count)
     {
-      string file = Path.Combine(folder, flag, flag + "-" + DateTime.Today.ToString("yyyyMMdd") + "-" + kind + ".txt");
+      string file = Path.Combine(kind == "data" ? "logdata" : "log", flag, flag + "-" + DateTime.Today.ToString("yyyyMMdd") + "-" + kind + ".txt");
       string[] lines = new string[0];
       for ( int i = 0; i < 200 && lines.Length < count; i++ )
       {
@@ -59,7 +59,7 @@ namespace CLog.Tests
       CLog.Instance.Log("message");
       AssertStamped("message", box.Lines[0]);
       Assert.Equal("", other.Text);
-      ReadLines("log", "new", "log", 1);
+      ReadLines("log", "new", 1);
     }
 
     [Fact]
@@ -79,7 +79,7 @@ namespace CLog.Tests
       CLog.Instance.Init(box, "log");
       CLog.Instance.Log("hello");
       AssertStamped("hello", box.Lines[0]);
-      AssertStamped("hello", ReadLines("log", "log", "log", 1)[0]);
+      AssertStamped("hello", ReadLines("log", "log", 1)[0]);
     }
 
     [Fact]
@@ -95,7 +95,7 @@ namespace CLog.Tests
         CLog.Instance.Log("module", err);
         CLog.Instance.Log(err);
       }
-      string text = string.Join("\n", ReadLines("log", "err", "log", 6));
+      string text = string.Join("\n", ReadLines("log", "err", 6));
       Assert.Contains("：module异常：boom\nVoid LogExceptionWritesTheRecord()\n  at CLog.Tests", text);
       Assert.Contains("：err异常：boom\nVoid LogExceptionWritesTheRecord()\n  at CLog.Tests", text);
     }
@@ -105,7 +105,7 @@ namespace CLog.Tests
     {
       CLog.Instance.Init(box, "data");
       CLog.Instance.WriteData("1,2,3");
-      AssertStamped("1,2,3", ReadLines("logdata", "data", "data", 1)[0]);
+      AssertStamped("1,2,3", ReadLines("data", "data", 1)[0]);
       Assert.Equal("", box.Text);
     }
 
@@ -126,12 +126,12 @@ namespace CLog.Tests
       CLog.Instance.Init(box, "append");
       CLog.Instance.Log("first");
       CLog.Instance.WriteData("first");
-      ReadLines("log", "append", "log", 1);
-      ReadLines("logdata", "append", "data", 1);
+      ReadLines("log", "append", 1);
+      ReadLines("data", "append", 1);
       CLog.Instance.Log("second");
       CLog.Instance.WriteData("second");
-      AssertStamped("second", ReadLines("log", "append", "log", 2)[1]);
-      AssertStamped("second", ReadLines("logdata", "append", "data", 2)[1]);
+      AssertStamped("second", ReadLines("log", "append", 2)[1]);
+      AssertStamped("second", ReadLines("data", "append", 2)[1]);
     }
 
     [Fact]
@@ -140,7 +140,7 @@ namespace CLog.Tests
       CLog.Instance.Init(null, "nobox");
       CLog.Instance.ShowMessage("unseen");
       CLog.Instance.Log("written");
-      AssertStamped("written", ReadLines("log", "nobox", "log", 1)[0]);
+      AssertStamped("written", ReadLines("log", "nobox", 1)[0]);
     }
   }
 }
