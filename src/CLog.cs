@@ -16,11 +16,11 @@ namespace CLog
 
     // 参数被多进程使用，添加线程锁
     // write into the file 
-    private readonly object lockobject = new object();
+    private readonly object logFileLock = new object();
 
     // 参数被多进程使用，添加线程锁
     // write into the file 
-    private readonly object lockobject1 = new object();
+    private readonly object dataFileLock = new object();
 
     // 构造函数
     private CLog()
@@ -91,7 +91,7 @@ namespace CLog
       {
         // Background tasks may run at once; the lock keeps their writes to the same file from
         // interleaving or colliding within this process.
-        lock ( lockobject )
+        lock ( logFileLock )
         {
           // LogFlag is read when the task runs, not when Log is called. A later Init can therefore
           // route an earlier message to the new category. The name has the form
@@ -167,7 +167,7 @@ namespace CLog
       Task.Factory.StartNew(() =>
       {
         // A separate lock lets data writes proceed without waiting on log writes.
-        lock ( lockobject1 )
+        lock ( dataFileLock )
         {
           string file = String.Format("{0}-{1}-{2}", LogFlag, DateTime.Today.ToString("yyyyMMdd"), "data.txt");
 
